@@ -1,4 +1,4 @@
-using EasyPay.Tool;
+using Scanner_OCR_Tool;
 using System;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
@@ -65,7 +65,7 @@ namespace EasyPay
         public BaseUserAccount()
         {
             // The platform is fixed once, at construction, from the current environment.
-            CurrentPlatform = EnvironmentHelper.IsUWPEnvironment ? Platform.UWP : Platform.Win32;
+            CurrentPlatform = new PlatformHelper().IsUWPProgram() ? Platform.UWP : Platform.Win32;
         }
 
 
@@ -85,9 +85,13 @@ namespace EasyPay
 
         public abstract bool UserLogoutAsync();
 
-        public abstract Task<bool> GetAllPrivilegeItem();
+        public abstract Task<bool> GetAllPrivilegeItem(params string[] productCodes);
 
-        public abstract Task<bool> DefaultUserLoginAsync();
+        /// <summary>
+        /// isShowLoading false (a re-check after a payment) keeps the login status from passing
+        /// through Loading.
+        /// </summary>
+        public abstract Task<bool> DefaultUserLoginAsync(bool isShowLoading = true);
     }
 
     public class UserInfo
@@ -151,6 +155,11 @@ namespace EasyPay
         public string Price { get; set; }
 
         public int? VIPType { get; set; }
+
+        /// <summary>
+        /// 价格的币种，如 "CNY"
+        /// </summary>
+        public string Unit { get; set; }
     }
 
     public class PayResult

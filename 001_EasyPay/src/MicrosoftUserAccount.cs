@@ -4,11 +4,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using Windows.Foundation;
 using Windows.Services.Store;
-using Windows.Storage;
 using Windows.System;
-using Windows.UI.Popups;
 
 namespace EasyPay
 {
@@ -52,6 +49,7 @@ namespace EasyPay
                         Key = product.StoreId,
                         Price = product.Price.FormattedRecurrencePrice,
                         Title = product.Title,
+                        Unit = product.Price.CurrencyCode,
                     });
 
                 }
@@ -70,7 +68,7 @@ namespace EasyPay
             }
         }
 
-        public override Task<bool> GetAllPrivilegeItem()
+        public override Task<bool> GetAllPrivilegeItem(params string[] productCodes)
         {
             return DoGetAllPrivilegeItem();
         }
@@ -210,7 +208,7 @@ namespace EasyPay
             return false;
         }
 
-        public override Task<bool> DefaultUserLoginAsync()
+        public override Task<bool> DefaultUserLoginAsync(bool isShowLoading = true)
         {
             return GetUserLogin();
         }

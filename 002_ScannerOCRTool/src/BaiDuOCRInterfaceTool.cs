@@ -165,7 +165,9 @@ namespace Scanner_OCR_Tool
             StringBuilder sb = new StringBuilder();
             foreach (KeyValuePair<String, String> t in baiduOCRInterfaceInfo.Args)
             {
-                // Pairs are appended with no separator and no URL encoding between them.
+                // Pairs are joined with '&'; values are sent as given, so the caller URL-encodes them.
+                if (sb.Length > 0)
+                    sb.Append("&");
                 sb.Append(t.Key + "=" + t.Value);
             }
             return sb.ToString();

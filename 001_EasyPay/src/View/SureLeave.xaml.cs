@@ -15,7 +15,7 @@ namespace EasyPay.View
         {
             InitializeComponent();
 
-            this.DataContext = new ViewModel.SureLeaveViewModel();
+            this.DataContext = new ViewModel.LeaveViewModel();
         }
     }
 }

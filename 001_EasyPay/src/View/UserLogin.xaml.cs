@@ -13,7 +13,13 @@ namespace EasyPay.View
             InitializeComponent();
 
             // Each UserLogin instance gets its own fresh UserLoginViewModel.
-            this.DataContext = new ViewModel.UserLoginViewModel();
+            var viewModel = new ViewModel.UserLoginViewModel();
+            this.DataContext = viewModel;
+
+            // WebBrowser.Source can't be bound: the page follows LoginUrl, and each navigation is
+            // offered to the view model, which takes the redirect with the authorization code.
+            viewModel.PropertyChanged += (s, e) => Browser.Navigate(viewModel.LoginUrl);
+            Browser.Navigating += (s, e) => e.Cancel = viewModel.Navigating(e.Uri);
         }
     }
 }

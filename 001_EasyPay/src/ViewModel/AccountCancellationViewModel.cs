@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.Windows;
+using DataFormat = RestSharp.DataFormat;
 
 namespace EasyPay.ViewModel
 {

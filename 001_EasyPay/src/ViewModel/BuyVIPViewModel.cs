@@ -91,7 +91,7 @@ namespace EasyPay.ViewModel
         public bool IsShowReloading => GetPrivilegeStatus == PrivilegeStatus.Fail;
         public bool IsShowVIPPrivilege => GetPrivilegeStatus == PrivilegeStatus.Suc;
 
-        public bool IsShowSubcribe => CurrentPlatfrom == Platform.win32;
+        public bool IsShowSubcribe => CurrentPlatfrom == Platform.Win32;
 
         private bool purchaseDoubleClickPrevent;
 
@@ -237,17 +237,17 @@ namespace EasyPay.ViewModel
         /// <summary>
         /// 是否展示优惠：win32应用下，或商品以人民币计价时展示
         /// </summary>
-        public bool IsShowDiscount => CurrentPlatfrom == Platform.win32 || UserAccountHelper.DefaultAccount.Privileges != null && UserAccountHelper.DefaultAccount.Privileges.Count() > 0 && UserAccountHelper.DefaultAccount.Privileges[0].Unit == "CNY";
+        public bool IsShowDiscount => CurrentPlatfrom == Platform.Win32 || UserAccountHelper.DefaultAccount.Privileges != null && UserAccountHelper.DefaultAccount.Privileges.Count() > 0 && UserAccountHelper.DefaultAccount.Privileges[0].Unit == "CNY";
 
         /// <summary>
         /// win32应用下展示优惠
         /// </summary>
-        public bool IsShowDiscountNative => IsShowDiscount && CurrentPlatfrom == Platform.win32;
+        public bool IsShowDiscountNative => IsShowDiscount && CurrentPlatfrom == Platform.Win32;
 
         /// <summary>
         /// win10商城中展示优惠
         /// </summary>
-        public bool IsShowDiscountMicrosoft => IsShowDiscount && CurrentPlatfrom == Platform.uwp;
+        public bool IsShowDiscountMicrosoft => IsShowDiscount && CurrentPlatfrom == Platform.UWP;
 
 
         /// <summary>
@@ -267,7 +267,7 @@ namespace EasyPay.ViewModel
                 {
                     // win32 keeps the raw price and server title. Other platforms prefix the price
                     // with ￥ and localize the title.
-                    if (CurrentPlatfrom == Platform.win32)
+                    if (CurrentPlatfrom == Platform.Win32)
                     {
                         PurchaseItems.Add(new PurchaseItem()
                         {
@@ -370,7 +370,7 @@ namespace EasyPay.ViewModel
             // own login.
             if (UserLoginStatus == LoginStatus.Fail)
             {
-                if (CurrentPlatfrom == Platform.win32)
+                if (CurrentPlatfrom == Platform.Win32)
                 {
                     await Dialog.Show<UserLogin>("BuyVIP")
                                     .Initialize<UserLoginViewModel>(v =>
@@ -404,7 +404,7 @@ namespace EasyPay.ViewModel
         /// </summary>
         private async void DoPurchase(PrivilegeItem privilegeItem, string arg)
         {
-            if (UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.win32)
+            if (UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.Win32)
             {
                 var result = await UserAccountHelper.DefaultAccount.Purchase(privilegeItem);
                 if (result.IsSuccess)

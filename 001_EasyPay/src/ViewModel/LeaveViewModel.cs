@@ -34,7 +34,7 @@ namespace EasyPay.ViewModel
         /// <summary>
         /// 是否展示优惠：win32应用下，或商品以人民币计价时展示
         /// </summary>
-        public bool IsShowDiscount => UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.win32 ||
+        public bool IsShowDiscount => UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.Win32 ||
                                         UserAccountHelper.DefaultAccount.Privileges != null &&
                                         UserAccountHelper.DefaultAccount.Privileges.Count() > 0 && 
                                         UserAccountHelper.DefaultAccount.Privileges[0].Unit == "CNY";
@@ -42,12 +42,12 @@ namespace EasyPay.ViewModel
         /// <summary>
         /// win32应用下展示优惠
         /// </summary>
-        public bool IsShowDiscountNative => IsShowDiscount && UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.win32;
+        public bool IsShowDiscountNative => IsShowDiscount && UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.Win32;
 
         /// <summary>
         /// win10商城中展示优惠
         /// </summary>
-        public bool IsShowDiscountMicrosoft => IsShowDiscount && UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.uwp;
+        public bool IsShowDiscountMicrosoft => IsShowDiscount && UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.UWP;
 
         public RelayCommand StayCommand { get; set; }
 
