@@ -169,10 +169,10 @@ namespace Emgu.CV
         public static void CvtColor<TSrc, TDst>(Image<TSrc, byte> src, Image<TDst, byte> dst, ColorConversion code) where TSrc : struct, IColor where TDst : struct, IColor
         {
             Rectangle s = src.Area, d = dst.Area;
+            byte[,,] p = src.Bytes;
             for (int i = 0; i < s.Height; i++)
                 for (int j = 0; j < s.Width; j++)
                 {
-                    byte[,,] p = src.Bytes;
                     dst.Bytes[d.Y + i, d.X + j, 0] = (byte)Math.Round(p[s.Y + i, s.X + j, 0] * 0.114 + p[s.Y + i, s.X + j, 1] * 0.587 + p[s.Y + i, s.X + j, 2] * 0.299);
                 }
         }

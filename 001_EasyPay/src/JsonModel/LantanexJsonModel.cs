@@ -38,14 +38,15 @@ namespace EasyPay.JsonModel
         /// <summary>
         /// MD5(packageName + channelName + timestamp + salt)，小写十六进制
         /// </summary>
-        public string sign => MakeSign(packageName, channelName, timestamp, AccountConfig.Lantanex_AUTH_Salt);
-
-        public static string MakeSign(string packageName, string channelName, long timestamp, string salt)
+        public string sign
         {
-            using (MD5 md5 = MD5.Create())
+            get
             {
-                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(packageName + channelName + timestamp + salt));
-                return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+                using (MD5 md5 = MD5.Create())
+                {
+                    byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(packageName + channelName + timestamp + AccountConfig.Lantanex_AUTH_Salt));
+                    return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+                }
             }
         }
     }
