@@ -1,6 +1,6 @@
 // Stand-in for the Baidu OCR cloud (aip.baidubce.com), which can't be reached here: a loopback
 // service speaking the part of its protocol that the Baidu.AI SDK and the request-info overload
-// of BaiduOCRInterfaceTool use. The token call issues tokens of the service's 72-character form;
+// of BaiduOCRInterfaceTool use. The token call issues tokens of the service's dotted form;
 // general_basic hands the image to Debian's tesseract and answers its lines as words_result, or
 // error_code and error_msg for a bad token or an image it can't read.
 using System;

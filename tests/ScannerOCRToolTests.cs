@@ -69,7 +69,7 @@ namespace Tests
                 Content_Type = "application/x-www-form-urlencoded",
                 Args = new Dictionary<string, string>
                 {
-                    { "image", Uri.EscapeDataString(Convert.ToBase64String(TextImage("OVERLOAD TEXT"))) },
+                    { "image", Convert.ToBase64String(TextImage("OVERLOAD TEXT")) },
                     { "language_type", "ENG" },
                 },
             };
@@ -174,6 +174,7 @@ namespace Tests
             badge.Data[0, 0, 0] = 200;
             badge.Data[0, 0, 1] = 10;
             badge.Data[0, 0, 2] = 20;
+            badge.Data[0, 0, 3] = 255;
             // Lands past the right edge of the background.
             badge.Data[1, 1, 0] = 50;
             var background = new Image<Rgba, byte>(new Size(3, 3));
@@ -182,7 +183,7 @@ namespace Tests
 
             BitmapTool.ImageOverlay(badge, background, 1, 2);
 
-            Assert.Equal(new byte[] { 200, 10, 20, 200 }, Enumerable.Range(0, 4).Select(c => background.Data[1, 2, c]));
+            Assert.Equal(new byte[] { 200, 10, 20, 255 }, Enumerable.Range(0, 4).Select(c => background.Data[1, 2, c]));
             Assert.Equal(99, background.Data[2, 2, 1]);
         }
     }

@@ -44,7 +44,7 @@ namespace Scanner_OCR_Tool
         /// <summary>
         /// 获取access_token的返回值的正则表达式
         /// </summary>
-        private static readonly string AccessTokenRegex = @"(?<=access_token.:.).{72}";
+        private static readonly string AccessTokenRegex = @"(?<=access_token.:.)[^""]+";
 
         /// <summary>
         /// 构造方法
@@ -117,8 +117,8 @@ namespace Scanner_OCR_Tool
             {
                 string result = reader.ReadToEnd();
                 Regex regex = new Regex(AccessTokenRegex);
-                // The token is taken as the 72 characters after the access_token key rather than
-                // by parsing the JSON, so a token of any other length is cut or overrun.
+                // The token is taken as the characters after the access_token key up to its closing
+                // quote, rather than by parsing the JSON.
                 Match match = regex.Match(result);
                 if (!match.Success)
                 {
@@ -165,10 +165,10 @@ namespace Scanner_OCR_Tool
             StringBuilder sb = new StringBuilder();
             foreach (KeyValuePair<String, String> t in baiduOCRInterfaceInfo.Args)
             {
-                // Pairs are joined with '&'; values are sent as given, so the caller URL-encodes them.
+                // Pairs are joined with '&' and each value is URL-encoded.
                 if (sb.Length > 0)
                     sb.Append("&");
-                sb.Append(t.Key + "=" + t.Value);
+                sb.Append(t.Key + "=" + WebUtility.UrlEncode(t.Value));
             }
             return sb.ToString();
         }

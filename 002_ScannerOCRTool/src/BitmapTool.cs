@@ -234,20 +234,23 @@ namespace Scanner_OCR_Tool
                 BitmapImage image = new BitmapImage( );
                 using (FileStream stream = File.OpenRead(path))
                 {
+                    // The frame's header gives the size without decoding the pixels, so the cap is
+                    // set before EndInit decodes. Only the longer side is capped, keeping the aspect
+                    // ratio.
+                    BitmapFrame frame = BitmapFrame.Create(stream, BitmapCreateOptions.DelayCreation, BitmapCacheOption.None);
+                    stream.Position = 0;
                     image.BeginInit( );
                     image.StreamSource = stream;
                     image.CacheOption = BitmapCacheOption.OnLoad;
-                    image.EndInit( );
-                    // These sizes are set after EndInit, when the image has already been decoded
-                    // at full size.
-                    if (image.PixelHeight > 4000)
+                    if (frame.PixelHeight > 4000 && frame.PixelHeight >= frame.PixelWidth)
                     {
                         image.DecodePixelHeight = 4000;
                     }
-                    if (image.PixelWidth > 4000)
+                    else if (frame.PixelWidth > 4000)
                     {
                         image.DecodePixelWidth = 4000;
                     }
+                    image.EndInit( );
                     image.Freeze( );
                 }
                 return image;
@@ -295,8 +298,8 @@ namespace Scanner_OCR_Tool
             // With Otsu the threshold argument 0 is ignored and computed from the histogram;
             // pixels above it become 255.
             CvInvoke.Threshold(image, binaryimage, 0, 255, ThresholdType.Otsu);
-            // A median kernel of size 1 is passed here.
-            return EMUGImage2BitmapSource(binaryimage.SmoothMedian(1));//中值滤波去除杂质
+            // A 3 by 3 median removes single-pixel specks; size 1 would leave the image as it is.
+            return EMUGImage2BitmapSource(binaryimage.SmoothMedian(3));//中值滤波去除杂质
         }
 
         /// <summary>
@@ -310,7 +313,10 @@ namespace Scanner_OCR_Tool
             // Going through BMP gives System.Drawing a format it can load for the conversion into
             // an Emgu image.
             encoder.Save(ms);
-            return new Bitmap(ms).ToImage<Rgba, byte>( );
+            // ToImage copies the pixels, so the GDI+ bitmap and its stream are released at once.
+            using (ms)
+            using (Bitmap bitmap = new Bitmap(ms))
+                return bitmap.ToImage<Rgba, byte>( );
         }
 
         /// <summary>
@@ -395,9 +401,8 @@ namespace Scanner_OCR_Tool
                     // acts as transparent; pixels past the background edge are skipped.
                     if (pixel != 0 && i + x < background.Rows && j + y < background.Cols)
                     {
-                        // Alpha receives channel 0's value, so a pixel's opacity follows that one
-                        // channel.
-                        background.Data[i + x, j + y, 3] = pixel;
+                        // Alpha comes from the badge's own alpha channel.
+                        background.Data[i + x, j + y, 3] = people.Data[i, j, 3];
                         background.Data[i + x, j + y, 2] = people.Data[i, j, 2];
                         background.Data[i + x, j + y, 1] = people.Data[i, j, 1];
                         background.Data[i + x, j + y, 0] = people.Data[i, j, 0];

@@ -44,7 +44,7 @@ namespace Scanner_OCR_Tool
             /// This spelling must match the JSON key for the value to bind; otherwise it stays
             /// null.
             /// </summary>
-            public string Seeion_Key { get; set; }
+            public string Session_Key { get; set; }
             public string Access_Token { get; set; }
             public string Session_Secret { get; set; }
             public string Error { get; set; }

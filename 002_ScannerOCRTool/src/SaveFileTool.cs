@@ -49,14 +49,15 @@ namespace Scanner_OCR_Tool
         {
             using (iTextSharp.text.Document doc = new iTextSharp.text.Document( ))
             {
+                // Index 1 selects the second face inside the TrueType collection; Identity-H
+                // encoding lets Chinese characters be written. This path exists only on Windows
+                // with that font installed. The font is loaded first, so a missing font throws
+                // before the output file is opened.
+                BaseFont baseFont = BaseFont.CreateFont(@"C:\Windows\Fonts\SIMSUN.TTC,1", BaseFont.IDENTITY_H, false);
+                Font font = new Font(baseFont, 12);
                 // The FileStream is handed to the PdfWriter, which closes it when the document
                 // closes.
                 PdfWriter PDF = PdfWriter.GetInstance(doc, new FileStream(path, FileMode.Create));
-                // Index 1 selects the second face inside the TrueType collection; Identity-H
-                // encoding lets Chinese characters be written. This path exists only on Windows
-                // with that font installed.
-                BaseFont baseFont = BaseFont.CreateFont(@"C:\Windows\Fonts\SIMSUN.TTC,1", BaseFont.IDENTITY_H, false);
-                Font font = new Font(baseFont, 12);
                 doc.Open( );
                 doc.Add(new iTextSharp.text.Paragraph(content, font));
                 doc.Close( );

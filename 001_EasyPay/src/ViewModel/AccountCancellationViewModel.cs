@@ -99,18 +99,18 @@ namespace EasyPay.ViewModel
                     var loginRequest = new RestRequest("https://pay.paysvc.example/appPay/api/user/info/theCancellation", Method.POST, DataFormat.Json);
                     loginRequest.AddJsonBody(tt);
                     var response = restClient.Post<LantanexWrapPrivilegeJsonModel>(loginRequest);
-                    // Logs out only on a successful result. A failed result or an exception still
-                    // closes the dialog below without telling the user.
+                    // Logs out and closes only on a successful result. A failed result or an
+                    // exception keeps the dialog open, so the user sees that nothing was deleted.
                     if (nationUserAccount.IsResultOK(response))
                     {
                         UserAccountHelper.DefaultAccount.UserLogoutAsync();
+                        CloseAction?.Invoke();
                     }
                 }
                 catch (Exception)
                 {
 
                 }
-                CloseAction?.Invoke();
             }
         }
 

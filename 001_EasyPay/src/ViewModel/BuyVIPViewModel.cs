@@ -9,6 +9,7 @@ using HandyControl.Tools.Extension;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace EasyPay.ViewModel
@@ -393,7 +394,7 @@ namespace EasyPay.ViewModel
                 // privilege's raw price together with its key.
                 var privilegeItem = UserAccountHelper.DefaultAccount.Privileges.FirstOrDefault(v => v.Price == SelectedPurchaseItem.Price.TrimStart('￥') && v.Key == SelectedPurchaseItem.StoreID);
 
-                DoPurchase(privilegeItem, arg);
+                await DoPurchase(privilegeItem, arg);
             }
 
             PurchaseDoubleClickPrevent = false;
@@ -402,7 +403,7 @@ namespace EasyPay.ViewModel
         /// <summary>
         /// win32 pays in-app. Other platforms show a QR code dialog whose result is ignored.
         /// </summary>
-        private async void DoPurchase(PrivilegeItem privilegeItem, string arg)
+        private async Task DoPurchase(PrivilegeItem privilegeItem, string arg)
         {
             if (UserAccountHelper.DefaultAccount.CurrentPlatform == Platform.Win32)
             {
@@ -445,8 +446,8 @@ namespace EasyPay.ViewModel
 
         public void SendDataBuiredPoint(PrivilegeItem item)
         {
-            // Only VIPType 1, 7, 3, 12 and 13 send an event. Other values send nothing.
-            switch (item.VIPType.Value)
+            // Only VIPType 1, 7, 3, 12 and 13 send an event. Other values, or none, send nothing.
+            switch (item.VIPType)
             {
                 case 1:
                     AnalysisServices.SendDataBuriedPoint("购买月成功");
