@@ -117,7 +117,7 @@ namespace EasyPay
         /// </summary>
         public int CompareTo(object y)
         {
-            double x = -100.0f;
+            double x = -100.0;
             if (!string.IsNullOrWhiteSpace(Price))
             {
                 Match match = Reg.Match(Price);
@@ -127,7 +127,7 @@ namespace EasyPay
                 }
             }
 
-            double y1 = -100.0f;
+            double y1 = -100.0;
             if (y != null)
             {
                 if (y is PrivilegeItem priceItem)

@@ -61,7 +61,7 @@ namespace EasyPay
                 CurrentLPrivilegeStatus = PrivilegeStatus.Suc;
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // On failure the status stays Loading and the previous Privileges array is kept.
                 return false;
@@ -98,7 +98,7 @@ namespace EasyPay
                     UserAccountType = UserAccountType.Mircosoft
                 };
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return new PayResult
                 {
@@ -140,7 +140,6 @@ namespace EasyPay
                     User.UserName = first + " " + second;
                     // 获取Store信息
                     microsoftStoreContext = StoreContext.GetForUser(microsoftUser);
-                    var list = new List<StoreLicense>();
                     var addLicenses = await microsoftStoreContext.GetAppLicenseAsync();
 
                     // Licenses are sorted by expiry, latest first, so the first one decides
@@ -172,7 +171,7 @@ namespace EasyPay
                     return false;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // An exception leaves the login status at Loading rather than Fail.
                 return false;

@@ -113,7 +113,7 @@ namespace Scanner_OCR_Tool
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(authHost);
             request.Method = "get";
             //获取响应
-            using (StreamReader reader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8))
+            using (StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8))
             {
                 string result = reader.ReadToEnd();
                 Regex regex = new Regex(AccessTokenRegex);
@@ -150,7 +150,7 @@ namespace Scanner_OCR_Tool
                 writer.Write(content, 0, content.Length);
             }
             //Get HttpResponse
-            using (StreamReader reader = new StreamReader(((HttpWebResponse)request.GetResponse()).GetResponseStream(), Encoding.UTF8))
+            using (StreamReader reader = new StreamReader(request.GetResponse().GetResponseStream(), Encoding.UTF8))
             {
                 return reader.ReadToEnd();
             }

@@ -347,7 +347,7 @@ namespace Scanner_OCR_Tool
             //达到叠加效果的方法:
             //贴在基本图片的中间
             int x = (sourceBitmap.Width - maskBitmap.Width) / 2;
-            int y = (sourceBitmap.Height - maskBitmap.Height) / 2; ;
+            int y = (sourceBitmap.Height - maskBitmap.Height) / 2;
             //1)设置底图的目标区域
             Rectangle roi = new Rectangle(x, y, maskBitmap.Size.Width, maskBitmap.Size.Height);
             // The same ROI on source and result makes AddWeighted write only the badge-sized

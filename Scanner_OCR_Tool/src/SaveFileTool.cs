@@ -57,7 +57,7 @@ namespace Scanner_OCR_Tool
                 Font font = new Font(baseFont, 12);
                 // The FileStream is handed to the PdfWriter, which closes it when the document
                 // closes.
-                PdfWriter PDF = PdfWriter.GetInstance(doc, new FileStream(path, FileMode.Create));
+                PdfWriter.GetInstance(doc, new FileStream(path, FileMode.Create));
                 doc.Open( );
                 doc.Add(new iTextSharp.text.Paragraph(content, font));
                 doc.Close( );

@@ -14,7 +14,7 @@ namespace EasyPay.View
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (((bool)value) == true)
+            if ((bool)value)
             {
                 return Visibility.Collapsed;
             }

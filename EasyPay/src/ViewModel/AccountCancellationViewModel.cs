@@ -3,7 +3,6 @@ using EasyPay.Utils;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using HandyControl.Tools.Extension;
-using Newtonsoft.Json;
 using RestSharp;
 using System;
 using System.Windows;
@@ -95,7 +94,6 @@ namespace EasyPay.ViewModel
                         accessToken = nationUserAccount.accessToken
                     };
 
-                    var body = JsonConvert.SerializeObject(tt);
                     var loginRequest = new RestRequest("https://pay.paysvc.example/appPay/api/user/info/theCancellation", Method.POST, DataFormat.Json);
                     loginRequest.AddJsonBody(tt);
                     var response = restClient.Post<LantanexWrapPrivilegeJsonModel>(loginRequest);
