@@ -140,11 +140,11 @@ namespace EasyPay
                     User.UserName = first + " " + second;
                     // 获取Store信息
                     microsoftStoreContext = StoreContext.GetForUser(microsoftUser);
-                    var addLicenses = await microsoftStoreContext.GetAppLicenseAsync();
+                    var appLicense = await microsoftStoreContext.GetAppLicenseAsync();
 
                     // Licenses are sorted by expiry, latest first, so the first one decides
                     // premium status.
-                    var orderedLicenses = addLicenses.AddOnLicenses.Where(v => v.Value != null).OrderByDescending(x => x.Value.ExpirationDate.DateTime);
+                    var orderedLicenses = appLicense.AddOnLicenses.Where(v => v.Value != null).OrderByDescending(x => x.Value.ExpirationDate.DateTime);
                     if (orderedLicenses != null && orderedLicenses.Count() > 0)
                     {
                         var product = orderedLicenses.First().Value;
@@ -197,8 +197,8 @@ namespace EasyPay
             // window.
             var winrt = (IInitializeWithWindow)(object)microsoftStoreContext;
             // Zero if the process has no main window yet.
-            IntPtr windowHandle1 = Process.GetCurrentProcess().MainWindowHandle;
-            winrt.Initialize(windowHandle1);
+            IntPtr windowHandle = Process.GetCurrentProcess().MainWindowHandle;
+            winrt.Initialize(windowHandle);
         }
 
 

@@ -66,19 +66,19 @@ namespace Scanner_OCR_Tool
             try
             {
                 //通用文字识别
-                JsonTools.JsonObject_ConvertResult directs = BaiduOCR.GeneralBasic(imageByte, arg).ToObject<JsonTools.JsonObject_ConvertResult>();
+                JsonTools.JsonObject_ConvertResult convertResult = BaiduOCR.GeneralBasic(imageByte, arg).ToObject<JsonTools.JsonObject_ConvertResult>();
                 // The error code is always copied out, so callers can tell a service failure from
                 // a local one even when false is returned.
-                errorCode = directs.Error_Code;
-                if (directs.Error_Code == 0)
+                errorCode = convertResult.Error_Code;
+                if (convertResult.Error_Code == 0)
                 {
                     // A zero error code with no word list still counts as success, but result is
                     // null, not an empty string.
-                    if (directs.Words_Result != null)
+                    if (convertResult.Words_Result != null)
                     {
                         // Blank lines are dropped and the rest joined with CRLF, so three word
                         // items, one of them whitespace, give two lines.
-                        result = String.Join("\r\n", directs.Words_Result.Where(v => !String.IsNullOrWhiteSpace(v.Words)). Select(v => v.Words));
+                        result = String.Join("\r\n", convertResult.Words_Result.Where(v => !String.IsNullOrWhiteSpace(v.Words)). Select(v => v.Words));
                         return true;
                     }
                     else

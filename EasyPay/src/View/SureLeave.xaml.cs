@@ -9,7 +9,7 @@ namespace EasyPay.View
     public partial class SureLeave : Border
     {
         /// <summary>
-        /// Each SureLeave instance builds its own SureLeaveViewModel as DataContext.
+        /// Each SureLeave instance builds its own LeaveViewModel as DataContext.
         /// </summary>
         public SureLeave()
         {

@@ -89,14 +89,14 @@ namespace EasyPay.ViewModel
             {
                 try
                 {
-                    var tt = new LantanexJsonModel()
+                    var requestBody = new LantanexJsonModel()
                     {
                         accessToken = nationUserAccount.accessToken
                     };
 
-                    var loginRequest = new RestRequest("https://pay.paysvc.example/appPay/api/user/info/theCancellation", Method.POST, DataFormat.Json);
-                    loginRequest.AddJsonBody(tt);
-                    var response = restClient.Post<LantanexWrapPrivilegeJsonModel>(loginRequest);
+                    var cancellationRequest = new RestRequest("https://pay.paysvc.example/appPay/api/user/info/theCancellation", Method.POST, DataFormat.Json);
+                    cancellationRequest.AddJsonBody(requestBody);
+                    var response = restClient.Post<LantanexWrapPrivilegeJsonModel>(cancellationRequest);
                     // Logs out and closes only on a successful result. A failed result or an
                     // exception keeps the dialog open, so the user sees that nothing was deleted.
                     if (nationUserAccount.IsResultOK(response))
